@@ -1,0 +1,27 @@
+namespace Database
+{
+    public class IdGenerator
+    {
+        private int _id;
+
+        public int Next
+        {
+            get
+            {
+                _id++;
+                return _id;
+            }
+            set
+            {
+                _id = value;
+            }
+        }
+
+        public IdGenerator()
+        {
+            _id = 0;
+        }
+
+
+    }
+}
