@@ -6,7 +6,7 @@ namespace Database
     /// One inspection measurement. Every property is a string, so each one becomes a varchar(500)
     /// column, and the property names are the column names.
     /// </summary>
-    public class XYTItem
+    public partial class XYTItem
     {
         /// <summary>
         /// Holds the text used to sort rows in GetDataFromAccss and to compare in the child-table
@@ -100,6 +100,7 @@ namespace Database
             HVal = "";
             SVal = "";
             VVal = "";
+            BackVal = "";
             CheckResult = "";
             ColorName = "";
             colorToPLC = "";
