@@ -55,7 +55,7 @@ namespace Database
                         tempCon.Close();
                     }
                     cat.ActiveConnection = null;
-                    Marshal.ReleaseComObject(cat);
+                    if (Marshal.IsComObject(cat)) Marshal.ReleaseComObject(cat);
                     cat = null;
                     GC.Collect();
                 }
@@ -89,7 +89,7 @@ namespace Database
                 table.Columns.Append(col, ADOX.DataTypeEnum.adVarWChar, 25);
             }
             cat.Tables.Append(table);
-            Marshal.ReleaseComObject(table);
+            if (Marshal.IsComObject(table)) Marshal.ReleaseComObject(table);
             table = null;
         }
 
@@ -116,7 +116,7 @@ namespace Database
                 table.Columns.Append(col, ADOX.DataTypeEnum.adVarWChar, 25);
             }
             cat.Tables.Append(table);
-            Marshal.ReleaseComObject(table);
+            if (Marshal.IsComObject(table)) Marshal.ReleaseComObject(table);
             table = null;
         }
 
@@ -141,6 +141,7 @@ namespace Database
             string path = Dir + "\\" + ActiveFile;
             string connOleDbStr = Provider + @"Data Source = " + path;
             OleDbConnection conn = new OleDbConnection(connOleDbStr);
+            _InsertImpl(conn, items);
         }
 
         private void _InsertImpl(OleDbConnection odbc, object item, string tblName)
@@ -173,13 +174,12 @@ namespace Database
         private void _InsertImpl(OleDbConnection odbc, List<CellItem> items)
         {
             odbc.Open();
-            string cmdText = GetInsertCmdText(typeof(CellItem), "test");
+            string cmdText = GetInsertCmdText(typeof(CellItem), TableCell);
             OleDbCommand cmd = new OleDbCommand(cmdText, odbc);
             Type t = typeof(CellItem);
             var props = t.GetProperties();
 
-            cmd.Parameters.Add("@ID", OleDbType.Integer); // 人为添加
-            for (int i = 1; i < props.Length; ++i)
+            for (int i = 0; i < props.Length; ++i)
             {
                 string paraName = "@" + props[i].Name.ToUpper();
                 cmd.Parameters.Add(paraName, OleDbType.VarChar, 255);
