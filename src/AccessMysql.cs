@@ -43,7 +43,7 @@ namespace Database
             TableDate = tabledate.Replace(".accdb", "");
             try
             {
-                connMysqlStr = "Data Source=localhost;Persist Security Info=yes;UserId=root; PWD=YOUR_PASSWORD;Charset=utf8 ";
+                connMysqlStr = "Data Source=localhost;Persist Security Info=yes;UserId=root; PWD=YOUR_PASSWORD;Charset=utf8;";
                 conn = new MySqlConnection(connMysqlStr);
                 conn.Open();
 
@@ -102,7 +102,7 @@ namespace Database
                 }
                 string sqlcmd = "CREATE TABLE {0} (ID Integer Auto_increment PRIMARY KEY, ";
                 string[] props = CellItem.GetPropertyNames();
-                for (int i = 1; i < props.Length; ++i)
+                for (int i = 0; i < props.Length; ++i)
                 {
                     sqlcmd += props[i].ToUpper() + " ";
 
@@ -146,7 +146,7 @@ namespace Database
                 string sqlcmd = "CREATE TABLE {0} (Id Integer Auto_increment PRIMARY KEY, ";
                 string[] props = XYTItem.GetPropertyNames();
 
-                for (int i = 1; i < props.Length; ++i)
+                for (int i = 0; i < props.Length; ++i)
                 {
                     sqlcmd += props[i] + " ";
                     sqlcmd += "nvarchar(300)";
@@ -202,7 +202,7 @@ namespace Database
 
         public override void Insert(XYTItem item)
         {
-            string connstr = string.Format(this.connMysqlStr, DbName);
+            string connstr = this.connMysqlStr + string.Format("DATABASE={0};", DbName);
             MySqlConnection conn = null;
             try
             {
@@ -228,7 +228,7 @@ namespace Database
 
         public void Insert(List<CellItem> items)
         {
-            string connstr = string.Format(this.connMysqlStr, DbName);
+            string connstr = this.connMysqlStr + string.Format("DATABASE={0};", DbName);
             MySqlConnection conn = null;
             try
             {
@@ -277,7 +277,7 @@ namespace Database
             var props = item.GetType().GetProperties();
             var paras = new List<MySqlParameter>();
             string sqlcmd = "insert into {0}(";
-            for (int i = 1; i < props.Length; ++i)
+            for (int i = 0; i < props.Length; ++i)
             {
                 string paraName = props[i].Name.ToUpper();
                 sqlcmd += paraName;
@@ -287,7 +287,7 @@ namespace Database
             sqlcmd += ")";
             sqlcmd += " ";
             sqlcmd += "values(";
-            for (int i = 1; i < props.Length; ++i)
+            for (int i = 0; i < props.Length; ++i)
             {
                 string paraName = "@" + props[i].Name.ToUpper();
                 var paraValue = props[i].GetValue(item, null);
@@ -315,13 +315,12 @@ namespace Database
 
         private void _InsertImpl(MySqlConnection conn, List<CellItem> items)
         {
-            string cmdText = GetInsertCmdText(typeof(CellItem), TableCell);
-            MySqlCommand cmd = new MySqlCommand();
+            string cmdText = GetInsertCmdText(typeof(CellItem), "t_Cell_" + TableDate.Replace('-', '_'));
+            MySqlCommand cmd = new MySqlCommand(cmdText);
             cmd.Connection = conn;
             Type t = typeof(CellItem);
             var props = t.GetProperties();
-            cmd.Parameters.Add("@ID", MySqlDbType.Int32); // 人为添加
-            for (int i = 1; i < props.Length; ++i)
+            for (int i = 0; i < props.Length; ++i)
             {
                 string paraName = "@" + props[i].Name.ToUpper();
                 cmd.Parameters.Add(paraName, MySqlDbType.VarChar, 255);
@@ -331,7 +330,7 @@ namespace Database
                 for (int i = 0; i < items.Count; ++i)
                 {
                     CellItem item = items[i];
-                    for (int j = 1; j < props.Length; ++j)
+                    for (int j = 0; j < props.Length; ++j)
                     {
                         var paraName = "@" + props[j].Name.ToUpper();
                         cmd.Parameters[paraName].Value = props[j].GetValue(item, null);
