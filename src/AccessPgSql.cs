@@ -193,10 +193,9 @@ namespace Database
                 }
                 catch (NpgsqlException sqle)
                 {
-                    // An existing database is tolerated only when the error message contains the
-                    // phrase "已经存在". This depends on the language the server uses for its
-                    // messages.
-                    if (!sqle.Message.ToString().Contains("已经存在")) throw sqle;
+                    // An existing database is tolerated: Npgsql puts its SQLSTATE, 42P04, in the
+                    // message whatever the language the server uses for its messages.
+                    if (!sqle.Message.ToString().Contains("42P04")) throw sqle;
                 }
 
                 // The connection has to close before reconnecting with the DATABASE= clause added.
