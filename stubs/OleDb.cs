@@ -96,8 +96,9 @@ namespace System.Data.OleDb
 
     public sealed class OleDbCommand
     {
+        readonly OleDbConnection _connection;
+
         public string CommandText { get; set; }
-        public OleDbConnection Connection { get; set; }
         public OleDbParameterCollection Parameters { get; private set; }
 
         public OleDbCommand() : this(null, null)
@@ -107,7 +108,7 @@ namespace System.Data.OleDb
         public OleDbCommand(string cmdText, OleDbConnection connection)
         {
             CommandText = cmdText;
-            Connection = connection;
+            _connection = connection;
             Parameters = new OleDbParameterCollection();
         }
 
@@ -132,7 +133,7 @@ namespace System.Data.OleDb
         // becomes a positional '?' and takes the parameter at its place in the collection.
         SqliteCommand Prepare()
         {
-            var cmd = new SqliteCommand(Regex.Replace(CommandText, @"@\w+", "?"), Connection.Inner);
+            var cmd = new SqliteCommand(Regex.Replace(CommandText, @"@\w+", "?"), _connection.Inner);
             foreach (var parameter in Parameters)
             {
                 object value = parameter.Value is char ? parameter.Value.ToString() : parameter.Value;
