@@ -93,9 +93,10 @@ namespace Database
             }
             catch (Exception e)
             {
-                // Any failure, including a missing table, is only written to debug output. The
-                // caller never sees it, and the record is lost.
+                // Any failure, including a missing table, is written to debug output and passed
+                // on, so the caller knows that the record was not stored.
                 Debug.WriteLine(string.Format("AccessPgSql(Insert)出现异常:{0}", e.Message));
+                throw;
             }
             finally
             {
@@ -217,6 +218,10 @@ namespace Database
                 // exception.
                 throw new Exception(ex.ToString());
             }
+            finally
+            {
+                if (conn != null) conn.Close();
+            }
         }
 
         static int ExecNonQuery(string _SQLCommand, NpgsqlConnection _conn)
@@ -314,10 +319,10 @@ namespace Database
                             // The BEFORE INSERT trigger copies a row into the child table when the
                             // chosen column starts with filename. Returning NULL then cancels the
                             // insert into the parent table, so the row is stored only in the child
-                            // table.
+                            // table; any other row is returned and stored in the parent table.
                             string psCreateTrigger = "CREATE OR REPLACE FUNCTION Master_{0}_trigger() RETURNS TRIGGER AS $$  ";
                             psCreateTrigger += "BEGIN IF NEW.{1} like '{2}' THEN INSERT INTO {3} VALUES (NEW.*);";
-                            psCreateTrigger += "END IF;RETURN NULL;END;$$LANGUAGE plpgsql;";
+                            psCreateTrigger += "RETURN NULL;END IF;RETURN NEW;END;$$LANGUAGE plpgsql;";
                             psCreateTrigger += "CREATE TRIGGER Master_{0}_trigger BEFORE INSERT ON {0} FOR EACH ROW EXECUTE PROCEDURE Master_{0}_trigger();";
 
                             psCreateTrigger = string.Format(psCreateTrigger,

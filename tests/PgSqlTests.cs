@@ -35,6 +35,10 @@ namespace Database.Tests
             Assert.Equal(xyts + 1, db.GetRowsCount(new XYTItem()));
             XYTItem read = db.GetDataFromAccss(new XYTItem()).Single(i => i.WaferId == wafer);
             Assert.Equal(new[] { "3.5", "11", "12", "13", "14" }, new[] { read.PrintT, read.D1, read.D2, read.D3, read.D4 });
+
+            // A value too long for its varchar(500) column is refused, and the caller hears of it.
+            Assert.ThrowsAny<Npgsql.NpgsqlException>(() => db.Insert(new CellItem { WaferId = new string('x', 501) }));
+            Assert.Equal(cells + 1, db.GetRowsCount(new CellItem()));
         }
     }
 }
