@@ -209,27 +209,31 @@ namespace Database
         {
             string path = Dir + "\\" + ActiveFile;
             string connOleDbStr = Provider + @"Data Source = " + path;
-            OleDbConnection conn = new OleDbConnection(connOleDbStr);
-            string cmdText = "SELECT COUNT(*) FROM " + tblName;
-            conn.Open();
-            OleDbCommand cmd = new OleDbCommand(cmdText, conn);
-            int count = (int)cmd.ExecuteScalar();
-            conn.Close();
-            return count;
+            using (OleDbConnection conn = new OleDbConnection(connOleDbStr))
+            {
+                string cmdText = "SELECT COUNT(*) FROM " + tblName;
+                conn.Open();
+                OleDbCommand cmd = new OleDbCommand(cmdText, conn);
+                int count = (int)cmd.ExecuteScalar();
+                conn.Close();
+                return count;
+            }
         }
 
         //从密码表中获取单个密码
         public string GetUserPWD(int userType)
         {
+            OleDbConnection conn = null;
+            OleDbDataReader dr = null;
             try
             {
                 string path = Dir + "\\login.accdb";
                 String connOleDbStr = Provider + ";" + "Data source=" + path;
-                OleDbConnection conn = new OleDbConnection(connOleDbStr);
+                conn = new OleDbConnection(connOleDbStr);
                 conn.Open();
                 String cmd_text = "select username,userpassword from UserPwd where username=" + userType;
                 OleDbCommand cmd = new OleDbCommand(cmd_text, conn);
-                OleDbDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader();
                 if (dr.Read())
                 {
                     string pwd = dr.GetString(1);
@@ -240,9 +244,19 @@ namespace Database
             }
             catch (System.Exception ex)
             {
+                MessageBox.Show(ex.Message);
+                return null;
             }
             finally
             {
+                if (dr != null)
+                {
+                    dr.Close();
+                }
+                if (conn != null)
+                {
+                    conn.Close();
+                }
             }
             return "";
         }
@@ -268,6 +282,7 @@ namespace Database
                     cmd.Parameters.AddWithValue("@USERNAME", userType);
                     cmd.Parameters.AddWithValue("@OLDPWD", oldPwd);
                     int ret = cmd.ExecuteNonQuery();
+                    conn.Close();
                     if (ret > 0)
                     {
                         return 0;

@@ -76,6 +76,11 @@ namespace Database.Tests
             Assert.Equal(0, db.SetUserPWD(1, "111111", "new-one"));
             Assert.Equal("new-one", db.GetUserPWD(1));
             Assert.Equal("222222", db.GetUserPWD(2));
+
+            // Without the password file no password is read, not even an empty one.
+            File.Delete(Path.Combine(db.Dir, "login.accdb"));
+            Assert.Null(db.GetUserPWD(1));
+            Assert.Equal(1, db.SetUserPWD(1, "", "other"));
         }
 
         [Fact]
