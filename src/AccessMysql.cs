@@ -72,7 +72,7 @@ namespace Database
         {
             try
             {
-                string query = "select table_name from information_schema.TABLES where table_name = @name;";
+                string query = "select table_name from information_schema.TABLES where table_schema = DATABASE() and table_name = @name;";
                 MySqlCommand command = new MySqlCommand(query, conn);
                 command.Parameters.AddWithValue("@name", name);
                 MySqlDataReader reader = command.ExecuteReader();

@@ -15,8 +15,8 @@ namespace Database
             DateTime tmpTime = DateTime.Now;
             string logFileName = @"Log\DataBaseError" + 
                 tmpTime.Year +
-                tmpTime.Month +
-                tmpTime.Day +
+                tmpTime.Month.ToString("00") +
+                tmpTime.Day.ToString("00") +
                 ".log";
             string content = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n"
                + ex.Message + "\r\n" + ex.InnerException + "\r\n" + ex.StackTrace + "\r\n"

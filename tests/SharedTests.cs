@@ -27,7 +27,7 @@ namespace Database.Tests
             string marker = Guid.NewGuid().ToString();
             LogHelper.LogWrite(new Exception(marker));
             DateTime now = DateTime.Now;
-            string text = File.ReadAllText("Log/DataBaseError" + now.Year + now.Month + now.Day + ".log");
+            string text = File.ReadAllText("Log/DataBaseError" + now.ToString("yyyyMMdd") + ".log");
             Assert.Contains(marker, text);
         }
     }
