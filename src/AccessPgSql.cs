@@ -183,13 +183,13 @@ namespace Database
 
                     // The database name is put into the text directly, because CREATE DATABASE
                     // cannot take a parameter.
-                    string sqlError = "CREATE DATABASE {0}";
-                    sqlError = string.Format(sqlError, dbname);
+                    string sqlCreateDb = "CREATE DATABASE {0}";
+                    sqlCreateDb = string.Format(sqlCreateDb, dbname);
                     // The command object is not run itself; ExecNonQuery creates and runs its own
                     // command.
-                    using (NpgsqlCommand commError = new NpgsqlCommand(sqlError, conn))
+                    using (NpgsqlCommand commError = new NpgsqlCommand(sqlCreateDb, conn))
                     {
-                        ExecNonQuery(sqlError, conn);
+                        ExecNonQuery(sqlCreateDb, conn);
                     }
                 }
                 catch (NpgsqlException sqle)
@@ -239,7 +239,7 @@ namespace Database
         /// older child tables of that type. It also sets a trigger that sends rows inserted into
         /// the parent table to this child table.
         /// </summary>
-        void CreateSalveTableByType(Type tableType, string connStr, string filename)
+        void CreateSlaveTableByType(Type tableType, string connStr, string filename)
         {
             try
             {
@@ -247,24 +247,24 @@ namespace Database
                 strTableName = strTableName.Replace('-', '_');
 
                 //判断是否需要删除过期的表格
-                List<string> nameSalve = GetTablenames();
-                List<string> OverdueName = new List<string>();
-                foreach (var tn in nameSalve)
+                List<string> tableNames = GetTablenames();
+                List<string> overdueNames = new List<string>();
+                foreach (var tn in tableNames)
                 {
                     // A table counts as old if its name contains the type name but is neither the
                     // new child table nor the parent table. The comparison is in lower case
                     // because the catalog stores folded names.
                     if (tn.Contains(tableType.Name.ToLower()) && !tn.Equals(strTableName.ToLower()) && !tn.Equals("t_" + tableType.Name.ToLower()))
-                        OverdueName.Add(tn);
+                        overdueNames.Add(tn);
                 }
                 using (NpgsqlConnection conn = new NpgsqlConnection(connStr))
                 {
                     conn.Open();
 
                     //删除过期表格
-                    if (!OverdueName.Count.Equals(0))
+                    if (!overdueNames.Count.Equals(0))
                     {
-                        foreach (var tn in OverdueName)
+                        foreach (var tn in overdueNames)
                         {
                             // Checked again on the open connection before the DROP, so a table
                             // that is already gone does not raise an error.
@@ -304,9 +304,9 @@ namespace Database
                     {
                         // The child table has no columns of its own. INHERITS gives it every
                         // column of t_<type>.
-                        string sqlcmdSalve = "CREATE TABLE IF NOT EXISTS " + strTableName + "()inherits (t_" + tableType.Name + ")";
+                        string sqlcmdSlave = "CREATE TABLE IF NOT EXISTS " + strTableName + "()inherits (t_" + tableType.Name + ")";
 
-                        using (NpgsqlCommand cmd = new NpgsqlCommand(sqlcmdSalve, conn))
+                        using (NpgsqlCommand cmd = new NpgsqlCommand(sqlcmdSlave, conn))
                         {
                             int idx = cmd.ExecuteNonQuery();
                         }
@@ -355,8 +355,8 @@ namespace Database
             string ConnectString = connPtsqlStr;
             string strconn = string.Format("DATABASE={0};", DbName);
             ConnectString += strconn;
-            NpgsqlDataReader Sreader = null;
-            List<string> nameSalve = new List<string>();
+            NpgsqlDataReader reader = null;
+            List<string> tableNames = new List<string>();
 
             try
             {
@@ -367,14 +367,14 @@ namespace Database
                     string sqlGetTable = "select tablename from pg_tables where schemaname='public'";
                     using (NpgsqlCommand command = new NpgsqlCommand(sqlGetTable, conn))
                     {
-                        Sreader = command.ExecuteReader(CommandBehavior.Default);
+                        reader = command.ExecuteReader(CommandBehavior.Default);
 
-                        while (Sreader.Read())
+                        while (reader.Read())
                         {
-                            nameSalve.Add(Sreader[0].ToString());
+                            tableNames.Add(reader[0].ToString());
                         }
 
-                        Sreader.Close();
+                        reader.Close();
                         conn.Close();
                     }
                 }
@@ -385,10 +385,10 @@ namespace Database
             }
             finally
             {
-                if (Sreader != null)
-                    Sreader.Close();
+                if (reader != null)
+                    reader.Close();
             }
-            return nameSalve;
+            return tableNames;
         }
 
         /// <summary>
@@ -413,22 +413,22 @@ namespace Database
                 // to_regclass returns NULL when no relation of that name exists. NULL or an empty
                 // result means the table must be created.
                 string psCreateTable = "select to_regclass(@tablename)::VARCHAR(200)";
-                bool isSalve = false;
+                bool isMissing = false;
                 using (NpgsqlCommand cmd = new NpgsqlCommand(psCreateTable, conn))
                 {
                     cmd.Parameters.AddWithValue("tablename", strTableName);
                     string _result = cmd.ExecuteScalar() as string;
-                    isSalve = string.IsNullOrEmpty(_result);
+                    isMissing = string.IsNullOrEmpty(_result);
                 }
 
-                if (isSalve)
+                if (isMissing)
                 {
                     //表格字段的构造
                     psCreateTable = "CREATE TABLE IF NOT EXISTS " + strTableName + "(id bigserial primary key NOT NULL,";
 
                     for (int i = 0; i < tbp.Length; i++)
                     {
-                        string psColumn = _CreateOleDbColumnClass(tbp[i]);
+                        string psColumn = _CreateColumnDefinition(tbp[i]);
                         psCreateTable += psColumn;
                     }
 
@@ -454,7 +454,7 @@ namespace Database
             string strconn = string.Format("DATABASE={0};", DbName);
             connectStr += strconn;
 
-            NpgsqlDataReader Sreader = null;
+            NpgsqlDataReader reader = null;
             string tablename = "t_" + item.GetType().Name + "_" + ActiveFile.Replace('-', '_');
             List<XYTItem> xytItems = new List<XYTItem>();
 
@@ -471,17 +471,17 @@ namespace Database
                         // The SQL text has no @tablename placeholder, because the table name is
                         // written into the text directly.
                         command.Parameters.AddWithValue("tablename", tablename);
-                        Sreader = command.ExecuteReader(CommandBehavior.Default);
+                        reader = command.ExecuteReader(CommandBehavior.Default);
 
-                        while (Sreader.Read())
+                        while (reader.Read())
                         {
                             XYTItem xyti = new XYTItem();
-                            xyti.WaferId = Sreader["WaferId"].ToString();
-                            xyti.PrintT = Sreader["PrintT"].ToString();
-                            xyti.D1 = Sreader["D1"].ToString();
-                            xyti.D2 = Sreader["D2"].ToString();
-                            xyti.D3 = Sreader["D3"].ToString();
-                            xyti.D4 = Sreader["D4"].ToString();
+                            xyti.WaferId = reader["WaferId"].ToString();
+                            xyti.PrintT = reader["PrintT"].ToString();
+                            xyti.D1 = reader["D1"].ToString();
+                            xyti.D2 = reader["D2"].ToString();
+                            xyti.D3 = reader["D3"].ToString();
+                            xyti.D4 = reader["D4"].ToString();
                             xytItems.Add(xyti);
                         }
                     }
@@ -495,8 +495,8 @@ namespace Database
             }
             finally
             {
-                if (Sreader != null)
-                    Sreader.Close();
+                if (reader != null)
+                    reader.Close();
             }
 
             return xytItems;
@@ -593,10 +593,10 @@ namespace Database
         /// </summary>
         /// <param name="columnPropertyInfo"></param>
         /// <returns></returns>
-        static string _CreateOleDbColumnClass(PropertyInfo columnPropertyInfo)
+        static string _CreateColumnDefinition(PropertyInfo columnPropertyInfo)
         {
             string strcolumnname = columnPropertyInfo.Name;
-            string strcolumndataandlength = string.Empty;
+            string columnType = string.Empty;
 
             if (columnPropertyInfo.PropertyType == typeof(UInt16) ||
                 columnPropertyInfo.PropertyType == typeof(UInt32) ||
@@ -606,45 +606,45 @@ namespace Database
                 columnPropertyInfo.PropertyType == typeof(UInt64))
             {
                 // Int64 and UInt64 values wider than 32 bits do not fit this column type.
-                strcolumndataandlength = "integer";
+                columnType = "integer";
             }
             else if (columnPropertyInfo.PropertyType == typeof(float) ||
                 columnPropertyInfo.PropertyType == typeof(double))
             {
                 // Allows 10 integer digits and 4 fractional digits. For example, 123.456789 is
                 // stored as 123.4568.
-                strcolumndataandlength = "decimal(14,4)";
+                columnType = "decimal(14,4)";
             }
             else if (columnPropertyInfo.PropertyType == typeof(DateTime))
             {
-                strcolumndataandlength = "timestamp(6)";
+                columnType = "timestamp(6)";
             }
             else
             {
-                strcolumndataandlength = "varchar(500)";
+                columnType = "varchar(500)";
             }
-            return strcolumnname + " " + strcolumndataandlength + ",";
+            return strcolumnname + " " + columnType + ",";
         }
 
         string GetInsertCmdText(Type tableType)
         {
             PropertyInfo[] pis = tableType.GetProperties();
             string columnName = "";
-            string vueName = "";
+            string paraNames = "";
             for (int i = 0; i < pis.Length; i++)
             {
                 PropertyInfo pi = pis[i];
                 columnName += pi.Name;
                 columnName += ",";
-                vueName += "@" + pi.Name.ToUpper();
-                vueName += ",";
+                paraNames += "@" + pi.Name.ToUpper();
+                paraNames += ",";
             }
             // Removes the trailing comma from each list.
             columnName = columnName.Remove(columnName.Length - 1, 1);
-            vueName = vueName.Remove(vueName.Length - 1, 1);
+            paraNames = paraNames.Remove(paraNames.Length - 1, 1);
             string cmdText = "INSERT INTO ";
             cmdText += "t_" + tableType.Name + "(" + columnName + ") ";
-            cmdText += "VALUES(" + vueName + ")";
+            cmdText += "VALUES(" + paraNames + ")";
 
             return cmdText;
         }
