@@ -123,8 +123,6 @@ namespace Database
 
                     for (int i = 0; i < _tableTypes.Count; i++)
                     {
-                        string classname = item.GetType().Name;
-
                         if (_tableTypes[i].Name == item.GetType().Name)
                         {
                             // No lower-casing is needed because PostgreSQL folds unquoted
@@ -185,18 +183,13 @@ namespace Database
                     // cannot take a parameter.
                     string sqlCreateDb = "CREATE DATABASE {0}";
                     sqlCreateDb = string.Format(sqlCreateDb, dbname);
-                    // The command object is not run itself; ExecNonQuery creates and runs its own
-                    // command.
-                    using (NpgsqlCommand commError = new NpgsqlCommand(sqlCreateDb, conn))
-                    {
-                        ExecNonQuery(sqlCreateDb, conn);
-                    }
+                    ExecNonQuery(sqlCreateDb, conn);
                 }
                 catch (NpgsqlException sqle)
                 {
                     // An existing database is tolerated: Npgsql puts its SQLSTATE, 42P04, in the
                     // message whatever the language the server uses for its messages.
-                    if (!sqle.Message.ToString().Contains("42P04")) throw sqle;
+                    if (!sqle.Message.Contains("42P04")) throw sqle;
                 }
 
                 // The connection has to close before reconnecting with the DATABASE= clause added.
@@ -273,7 +266,7 @@ namespace Database
                                 string cmdText = "DROP TABLE " + tn;
                                 using (NpgsqlCommand cmd = new NpgsqlCommand(cmdText, conn))
                                 {
-                                    int idx = cmd.ExecuteNonQuery();
+                                    cmd.ExecuteNonQuery();
                                 }
                             }
                         }
@@ -285,7 +278,7 @@ namespace Database
                         {
                             using (NpgsqlCommand cmd = new NpgsqlCommand(_sqlcmdTrigger, conn))
                             {
-                                int idx = cmd.ExecuteNonQuery();
+                                cmd.ExecuteNonQuery();
                             }
                         }
                         catch (Exception err)
@@ -308,7 +301,7 @@ namespace Database
 
                         using (NpgsqlCommand cmd = new NpgsqlCommand(sqlcmdSlave, conn))
                         {
-                            int idx = cmd.ExecuteNonQuery();
+                            cmd.ExecuteNonQuery();
                         }
 
                         PropertyInfo[] tbp = tableType.GetProperties();
@@ -329,7 +322,7 @@ namespace Database
                                 "t_" + tableType.Name, tbp[1].Name, filename + "%", strTableName);
                             using (NpgsqlCommand cmd = new NpgsqlCommand(psCreateTrigger, conn))
                             {
-                                int idx = cmd.ExecuteNonQuery();
+                                cmd.ExecuteNonQuery();
                             }
                         }
                         catch (Exception)
@@ -432,13 +425,12 @@ namespace Database
                         psCreateTable += psColumn;
                     }
 
-                    string _strend = ");";
                     // Removes the trailing comma that each column entry adds, then closes the
                     // column list.
-                    psCreateTable = psCreateTable.Remove(psCreateTable.Length - 1, 1) + _strend;
+                    psCreateTable = psCreateTable.Remove(psCreateTable.Length - 1, 1) + ");";
                     using (NpgsqlCommand cmd = new NpgsqlCommand(psCreateTable, conn))
                     {
-                        int idx = cmd.ExecuteNonQuery();
+                        cmd.ExecuteNonQuery();
                     }
                 }
             }
