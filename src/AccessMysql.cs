@@ -105,15 +105,7 @@ namespace Database
                 for (int i = 0; i < props.Length; ++i)
                 {
                     sqlcmd += props[i].ToUpper() + " ";
-
-                    if (i < props.Length - 1)
-                    {
-                        sqlcmd += "nvarchar(300)";
-                    }
-                    else
-                    {
-                        sqlcmd += "nvarchar(300)";
-                    }
+                    sqlcmd += "nvarchar(300)";
                     if (i < props.Length - 1)
                         sqlcmd += " , ";
                 }
@@ -273,7 +265,6 @@ namespace Database
 
         private void _InsertImpl(MySqlConnection conn, object item, string tblName)
         {
-            string cmdText = GetInsertCmdText(item.GetType(), tblName);
             var props = item.GetType().GetProperties();
             var paras = new List<MySqlParameter>();
             string sqlcmd = "insert into {0}(";
