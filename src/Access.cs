@@ -144,38 +144,38 @@ namespace Database
             _InsertImpl(conn, items);
         }
 
-        private void _InsertImpl(OleDbConnection odbc, object item, string tblName)
+        private void _InsertImpl(OleDbConnection conn, object item, string tblName)
         {
             try
             {
                 string cmdText = GetInsertCmdText(item.GetType(), tblName);
-                if (odbc.State != System.Data.ConnectionState.Closed)
+                if (conn.State != System.Data.ConnectionState.Closed)
                 {
-                    odbc.Close();
-                    odbc.Dispose();
+                    conn.Close();
+                    conn.Dispose();
                 }
-                odbc.Open();
-                OleDbCommand cmd = new OleDbCommand(cmdText, odbc);
+                conn.Open();
+                OleDbCommand cmd = new OleDbCommand(cmdText, conn);
                 var pros = item.GetType().GetProperties();
                 for (int i = 0; i < pros.Length; ++i)
                 {
                     cmd.Parameters.AddWithValue(pros[i].Name.ToUpper(), pros[i].GetValue(item, null));
                 }
                 cmd.ExecuteNonQuery();
-                odbc.Close();
+                conn.Close();
             }
             catch (OleDbException ex)
             {
-                odbc.Close();
+                conn.Close();
                 MessageBox.Show(ex.Message);
             }
         }
 
-        private void _InsertImpl(OleDbConnection odbc, List<CellItem> items)
+        private void _InsertImpl(OleDbConnection conn, List<CellItem> items)
         {
-            odbc.Open();
+            conn.Open();
             string cmdText = GetInsertCmdText(typeof(CellItem), TableCell);
-            OleDbCommand cmd = new OleDbCommand(cmdText, odbc);
+            OleDbCommand cmd = new OleDbCommand(cmdText, conn);
             Type t = typeof(CellItem);
             var props = t.GetProperties();
 
@@ -196,11 +196,11 @@ namespace Database
                     }
                     cmd.ExecuteNonQuery();
                 }
-                odbc.Close();
+                conn.Close();
             }
             catch (OleDbException ex)
             {
-                odbc.Close();
+                conn.Close();
                 MessageBox.Show(ex.Message);
             }
         }
@@ -265,8 +265,8 @@ namespace Database
         {
             try
             {
-                string oldpwdtmp = GetUserPWD(userType);
-                if (oldPwd != oldpwdtmp)     //旧密码错误 
+                string currentPwd = GetUserPWD(userType);
+                if (oldPwd != currentPwd)     //旧密码错误 
                 {
                     return 1;
                 }
