@@ -31,10 +31,10 @@ namespace Database
         {
             _timer.Stop();
             this.aoiDatabase = _aoiDatabase;
-            DateTime tmpTime = DateTime.Now;
-            DateTime curTime1 = tmpTime.AddDays(1);
-            DateTime curTime2 = new DateTime(curTime1.Year, curTime1.Month, curTime1.Day, 0, 0, 0);
-            TimeSpan ts = curTime2 - tmpTime;
+            DateTime now = DateTime.Now;
+            DateTime tomorrow = now.AddDays(1);
+            DateTime midnight = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, 0, 0, 0);
+            TimeSpan ts = midnight - now;
             _timer.Interval = Math.Max(1, ts.Ticks / TimeSpan.TicksPerMillisecond);
             _timer.Start();
         }
@@ -42,10 +42,10 @@ namespace Database
         public void Start()
         {
             _timer.Stop();
-            DateTime tmpTime = DateTime.Now;
-            DateTime curTime1 = tmpTime.AddDays(1);
-            DateTime curTime2 = new DateTime(curTime1.Year, curTime1.Month, curTime1.Day, 0, 0, 0);
-            TimeSpan ts = curTime2 - tmpTime;
+            DateTime now = DateTime.Now;
+            DateTime tomorrow = now.AddDays(1);
+            DateTime midnight = new DateTime(tomorrow.Year, tomorrow.Month, tomorrow.Day, 0, 0, 0);
+            TimeSpan ts = midnight - now;
             _timer.Interval = Math.Max(1, ts.Ticks / TimeSpan.TicksPerMillisecond);
             _timer.Start();
         }

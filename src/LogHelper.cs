@@ -12,11 +12,11 @@ namespace Database
             {
                 Directory.CreateDirectory("Log");
             }
-            DateTime tmpTime = DateTime.Now;
+            DateTime now = DateTime.Now;
             string logFileName = @"Log\DataBaseError" + 
-                tmpTime.Year +
-                tmpTime.Month.ToString("00") +
-                tmpTime.Day.ToString("00") +
+                now.Year +
+                now.Month.ToString("00") +
+                now.Day.ToString("00") +
                 ".log";
             string content = "\r\n----------------------" + DateTime.Now + " --------------------------\r\n"
                + ex.Message + "\r\n" + ex.InnerException + "\r\n" + ex.StackTrace + "\r\n"

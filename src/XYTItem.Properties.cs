@@ -131,13 +131,13 @@ namespace Database
         public static string[] GetPropertyNames()
         {
             Type t = typeof(XYTItem);
-            var ps = t.GetProperties();
-            string[] strs = new string[ps.Length];
-            for (int i = 0; i < strs.Length; i++)
+            var props = t.GetProperties();
+            string[] ret = new string[props.Length];
+            for (int i = 0; i < ret.Length; i++)
             {
-                strs[i] = ps[i].Name;
+                ret[i] = props[i].Name;
             }
-            return strs;
+            return ret;
         }
 
         public static System.Reflection.PropertyInfo[] GetProperties()
